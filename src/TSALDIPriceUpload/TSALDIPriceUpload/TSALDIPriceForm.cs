@@ -1,0 +1,18 @@
+using System;
+using System.Windows.Forms;
+
+namespace TSALDIPriceUpload
+{
+    public partial class TSALDIPriceForm : Form
+    {
+        public TSALDIPriceForm()
+        {
+            InitializeComponent();
+        }
+
+        private void Form1_Shown(object sender, EventArgs e)
+        {
+            this.Hide();
+        }
+    }
+}
