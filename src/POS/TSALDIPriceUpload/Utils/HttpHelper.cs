@@ -70,7 +70,7 @@ namespace TSALDIPriceUpload.Utils
                 byte[] b16 = UTF8Encoding.UTF8.GetBytes(postDataStr);
                 req.ContentLength = b16.Length;
 
-                req.Timeout = 60000;
+                req.Timeout = TimeOut;
 
                 Stream reqstream = req.GetRequestStream();
                 reqstream.Write(b16, 0, b16.Length);
