@@ -72,7 +72,7 @@ namespace TSALDIPriceUpload.Tests
         }
 
         [Fact]
-        public void ASecondStartEndsItselfWhileTheFirstRuns()
+        public async Task ASecondStartEndsItselfWhileTheFirstRuns()
         {
             string program = "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TSALDIPriceUpload.exe") + "\"";
             Process first = Start("setsid", "xvfb-run -a mono " + program);
@@ -84,8 +84,8 @@ namespace TSALDIPriceUpload.Tests
                     while ((line = first.StandardOutput.ReadLine()) != null && !line.Contains("checkNormalRunTime")) { }
                     return line;
                 });
-                Assert.True(running.Wait(60000));
-                Assert.Contains("the time is not running time", running.Result);
+                Assert.Same(running, await Task.WhenAny(running, Task.Delay(60000)));
+                Assert.Contains("the time is not running time", await running);
 
                 Process second = Start("mono", program);
                 Assert.True(second.WaitForExit(60000));
