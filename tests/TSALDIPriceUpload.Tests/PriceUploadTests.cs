@@ -68,6 +68,15 @@ namespace TSALDIPriceUpload.Tests
                 Assert.Equal(new[] { "100001", "100002" }, prices.Select(price => price.szPOSItemID));
                 Assert.Equal(new[] { 1.29m, 0m, 1.29m }, new[] { prices[0].originalPrice, prices[0].discountPrice, prices[0].currentPrice });
                 Assert.Equal(new[] { 2.49m, 2.00m, 2.00m }, new[] { prices[1].originalPrice, prices[1].discountPrice, prices[1].currentPrice });
+
+                // a price or a config value that can't be read: nothing is uploaded
+                File.AppendAllText(Path.Combine(folder, "POSIdentity.csv"), "20261210,7,100003,Tea,,,\n");
+                new TSALDIPriceUpload().GetPriceData();
+                Assert.Single(server.Requests);
+                File.WriteAllLines(Path.Combine(folder, "POSIdentity.csv"), new[] { "szDate,lRetailStoreID,szPOSItemID,szDesc,OriginalPrice,discountPrice,CurrentPrice" });
+                File.AppendAllText(Path.Combine(folder, "WebServiceConfig.csv"), "7,POSBI03WebService,-1," + server.Url + ",Key7,Secret7,\n");
+                new TSALDIPriceUpload().GetPriceData();
+                Assert.Single(server.Requests);
             }
         }
 

@@ -30,6 +30,9 @@ namespace TSALDIPriceUpload.Tests
             Assert.Equal("价格", crypto.DecryptBase64String("5Lu35qC8"));
             Assert.Equal("sEEnJDWRVvZXVqLq6K5VsQ==", crypto.AesEncrypt("price 12.35", "0123456789abcdef", CipherMode.CBC, PaddingMode.PKCS7));
             Assert.Equal("price 12.35", crypto.AesDecrypt("sEEnJDWRVvZXVqLq6K5VsQ==", "0123456789abcdef", CipherMode.CBC, PaddingMode.PKCS7));
+            // a 32-byte key gives AES-256; the IV takes the key's first 16 bytes
+            Assert.Equal("sNh8/RASJfq7XmmI/vHD3Q==", crypto.AesEncrypt("price 12.35", "0123456789abcdef0123456789ABCDEF", CipherMode.ECB, PaddingMode.PKCS7));
+            Assert.Equal("price 12.35", crypto.AesDecrypt("0037XEQkIOQ3nDtHSWNgGg==", "0123456789abcdef0123456789ABCDEF", CipherMode.CBC, PaddingMode.PKCS7));
         }
 
         [Fact]

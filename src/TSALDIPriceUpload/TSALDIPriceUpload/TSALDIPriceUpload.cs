@@ -294,6 +294,7 @@ namespace TSALDIPriceUpload
             catch (Exception e)
             {
                 tpLog.WriteLogError(this, functionName, e.Message.ToString());
+                return null;
             }
             return data;
         }
@@ -325,6 +326,7 @@ namespace TSALDIPriceUpload
             catch (Exception e)
             {
                 tpLog.WriteLogError(this, functionName, e.Message);
+                return null;
             }
             return webserviceattri;
         }

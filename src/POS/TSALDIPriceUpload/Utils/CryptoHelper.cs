@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -123,7 +124,7 @@ namespace TSALDIPriceUpload.Utils
                     aes.Key = Encoding.UTF8.GetBytes(key);
                     aes.Mode = mode;
                     aes.Padding = padding;
-                    aes.IV = Encoding.UTF8.GetBytes(key);
+                    aes.IV = Encoding.UTF8.GetBytes(key).Take(16).ToArray();
 
                     using (ICryptoTransform cryptoTransform = aes.CreateEncryptor())
                     {
@@ -154,7 +155,7 @@ namespace TSALDIPriceUpload.Utils
                     aes.Key = Encoding.UTF8.GetBytes(key);
                     aes.Mode = mode;
                     aes.Padding = padding;
-                    aes.IV = Encoding.UTF8.GetBytes(key);
+                    aes.IV = Encoding.UTF8.GetBytes(key).Take(16).ToArray();
                     using (ICryptoTransform cryptoTransform = aes.CreateDecryptor())
                     {
                         byte[] bytedata = Convert.FromBase64String(source);

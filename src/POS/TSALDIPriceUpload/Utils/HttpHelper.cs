@@ -72,21 +72,25 @@ namespace TSALDIPriceUpload.Utils
 
                 req.Timeout = TimeOut;
 
-                Stream reqstream = req.GetRequestStream();
-                reqstream.Write(b16, 0, b16.Length);
+                using (Stream reqstream = req.GetRequestStream())
+                {
+                    reqstream.Write(b16, 0, b16.Length);
+                }
 
-                HttpWebResponse wr = (HttpWebResponse)req.GetResponse();
-                // 获取响应的的Stream        
-                Stream s = wr.GetResponseStream();
-                StreamReader sr = new StreamReader(s, Encoding.GetEncoding("utf-8"));
-                result = sr.ReadToEnd();
-                reqstream.Close();
-                s.Close();
-                sr.Close();
+                using (HttpWebResponse wr = (HttpWebResponse)req.GetResponse())
+                {
+                    // 获取响应的的Stream        
+                    Stream s = wr.GetResponseStream();
+                    StreamReader sr = new StreamReader(s, Encoding.GetEncoding("utf-8"));
+                    result = sr.ReadToEnd();
+                    s.Close();
+                    sr.Close();
+                }
                 return result;
             }
             catch (Exception e)
             {
+                (e as WebException)?.Response?.Close();
                 tpLog.WriteLogError(this, "HttpPostRequest", e.Message.ToString());
 
                 return result;
