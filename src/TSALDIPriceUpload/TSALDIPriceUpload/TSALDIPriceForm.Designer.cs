@@ -21,7 +21,7 @@ namespace TSALDIPriceUpload
             this.ClientSize = new System.Drawing.Size(284, 261);
             this.Name = "TSALDIPriceForm";
             this.Text = "Form1";
-            this.Shown += new System.EventHandler(this.Form1_Shown);
+            this.Shown += new System.EventHandler(this.TSALDIPriceForm_Shown);
             this.ResumeLayout(false);
         }
     }

@@ -10,7 +10,7 @@ namespace TSALDIPriceUpload
             InitializeComponent();
         }
 
-        private void Form1_Shown(object sender, EventArgs e)
+        private void TSALDIPriceForm_Shown(object sender, EventArgs e)
         {
             this.Hide();
         }

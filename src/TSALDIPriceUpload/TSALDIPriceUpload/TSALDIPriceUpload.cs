@@ -142,7 +142,7 @@ namespace TSALDIPriceUpload
                 String Secret_key = webServiceConfig.Password;
                 String method = "POSM15";
                 String Timestamp = System.DateTime.Now.ToString("yyyyMMddHHmmss");
-                String token = GetTokeValue(appKey, Secret_key, method, Timestamp, requestData); ;
+                String token = GetTokenValue(appKey, Secret_key, method, Timestamp, requestData); ;
 
                 String hostName = webServiceConfig.HostName;
                 string URL = string.Format("{0}pos?method={1}&appkey={2}&timestamp={3}&token={4}", hostName, method, appKey, Timestamp, token); ;
@@ -216,11 +216,11 @@ namespace TSALDIPriceUpload
             }
         }
 
-        public string GetTokeValue(string appKey, string secrectKey, string Method, string Timestamp, string requestData)
+        public string GetTokenValue(string appKey, string secretKey, string Method, string Timestamp, string requestData)
         {
             string token = string.Empty;
             string v1 = string.Format("appkey{0}method{1}timestamp{2}", appKey, Method, Timestamp);
-            string v2 = string.Format("{0}{1}{2}", secrectKey, v1, requestData);
+            string v2 = string.Format("{0}{1}{2}", secretKey, v1, requestData);
 
             try
             {

@@ -94,10 +94,10 @@ namespace TSALDIPriceUpload.Utils
         /// <summary>
         /// base64解码 
         /// </summary>
-        public string DecryptBase64String(string result)
+        public string DecryptBase64String(string content)
         {
             string resultStr = string.Empty;
-            byte[] bytedata = Convert.FromBase64String(result);
+            byte[] bytedata = Convert.FromBase64String(content);
             try
             {
                 resultStr = Encoding.UTF8.GetString(bytedata);

@@ -9,7 +9,7 @@ namespace TSALDIPriceUpload.Utils
     public class HttpHelper
     {
         private TPBaseLogging tpLog;
-        private readonly string ContentType_From = "application/x-www-form-urlencoded";
+        private readonly string ContentType_Form = "application/x-www-form-urlencoded";
         private readonly string ContentType_Json = "application/json";
         private readonly int TimeOut = 30000;
 
@@ -36,7 +36,7 @@ namespace TSALDIPriceUpload.Utils
         /// </summary>
         public string HttpPostFormRequest(string Url, string postDataStr)
         {
-            return HttpPostRequest(Url, postDataStr, ContentType_From, TimeOut);
+            return HttpPostRequest(Url, postDataStr, ContentType_Form, TimeOut);
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace TSALDIPriceUpload.Utils
         /// </summary>
         public string HttpPostFormRequest(string Url, string postDataStr, int TimeOut)
         {
-            return HttpPostRequest(Url, postDataStr, ContentType_From, TimeOut);
+            return HttpPostRequest(Url, postDataStr, ContentType_Form, TimeOut);
         }
 
 
