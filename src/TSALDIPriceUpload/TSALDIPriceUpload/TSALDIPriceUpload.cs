@@ -219,13 +219,13 @@ namespace TSALDIPriceUpload
         public string GetTokenValue(string appKey, string secretKey, string Method, string Timestamp, string requestData)
         {
             string token = string.Empty;
-            string v1 = string.Format("appkey{0}method{1}timestamp{2}", appKey, Method, Timestamp);
-            string v2 = string.Format("{0}{1}{2}", secretKey, v1, requestData);
+            string parameters = string.Format("appkey{0}method{1}timestamp{2}", appKey, Method, Timestamp);
+            string signContent = string.Format("{0}{1}{2}", secretKey, parameters, requestData);
 
             try
             {
                 CryptoHelper MDFactory = CryptoFactory();
-                token = MDFactory.MD5EncryptUpper(v2);
+                token = MDFactory.MD5EncryptUpper(signContent);
             }
             catch (Exception)
             {

@@ -15,10 +15,10 @@ namespace TSALDIPriceUpload.Utils
             try
             {
                 MD5 md5Hash = new MD5CryptoServiceProvider();
-                byte[] data1 = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(content));
-                for (int i = 0; i < data1.Length; i++)
+                byte[] hash = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(content));
+                for (int i = 0; i < hash.Length; i++)
                 {
-                    stringBuilder.Append(data1[i].ToString("x").PadLeft(2, '0')); // lowercase
+                    stringBuilder.Append(hash[i].ToString("x").PadLeft(2, '0')); // lowercase
                 }
                
             }
@@ -35,11 +35,11 @@ namespace TSALDIPriceUpload.Utils
             try
             {
                 MD5 md5Hash = new MD5CryptoServiceProvider();
-                byte[] data1 = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(content));
+                byte[] hash = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(content));
                 
-                for (int i = 0; i < data1.Length; i++)
+                for (int i = 0; i < hash.Length; i++)
                 {
-                    stringBuilder.Append(data1[i].ToString("X").PadLeft(2, '0')); // uppercase
+                    stringBuilder.Append(hash[i].ToString("X").PadLeft(2, '0')); // uppercase
                 }
 
             }

@@ -67,14 +67,14 @@ namespace TSALDIPriceUpload.Utils
                 req.ContentType = contentType;
                 req.ProtocolVersion = new Version(1, 0);
 
-                byte[] b16 = UTF8Encoding.UTF8.GetBytes(postDataStr);
-                req.ContentLength = b16.Length;
+                byte[] postData = UTF8Encoding.UTF8.GetBytes(postDataStr);
+                req.ContentLength = postData.Length;
 
                 req.Timeout = TimeOut;
 
                 using (Stream reqstream = req.GetRequestStream())
                 {
-                    reqstream.Write(b16, 0, b16.Length);
+                    reqstream.Write(postData, 0, postData.Length);
                 }
 
                 using (HttpWebResponse wr = (HttpWebResponse)req.GetResponse())
