@@ -142,10 +142,10 @@ namespace TSALDIPriceUpload
                 String Secret_key = webServiceConfig.Password;
                 String method = "POSM15";
                 String Timestamp = System.DateTime.Now.ToString("yyyyMMddHHmmss");
-                String token = GetTokenValue(appKey, Secret_key, method, Timestamp, requestData); ;
+                String token = GetTokenValue(appKey, Secret_key, method, Timestamp, requestData);
 
                 String hostName = webServiceConfig.HostName;
-                string URL = string.Format("{0}pos?method={1}&appkey={2}&timestamp={3}&token={4}", hostName, method, appKey, Timestamp, token); ;
+                string URL = string.Format("{0}pos?method={1}&appkey={2}&timestamp={3}&token={4}", hostName, method, appKey, Timestamp, token);
                 int timeOut = webServiceConfig.Timeout * 1000;
                 string result = InvokeWebService(URL, requestData, timeOut);
                 tpLog.WriteLogWarning(this, methodName, "Result:" + result);
@@ -211,7 +211,7 @@ namespace TSALDIPriceUpload
             }
             catch (Exception e)
             {
-                tpLog.WriteLogError(this, methodName, e.Message.ToString());
+                tpLog.WriteLogError(this, methodName, e.Message);
                 return null;
             }
         }
@@ -252,7 +252,7 @@ namespace TSALDIPriceUpload
             }
             catch (Exception e)
             {
-                tpLog.WriteLogError(this, functionName, e.Message.ToString());
+                tpLog.WriteLogError(this, functionName, e.Message);
                 resultStr = string.Empty;
             }
             return resultStr;
@@ -293,7 +293,7 @@ namespace TSALDIPriceUpload
             }
             catch (Exception e)
             {
-                tpLog.WriteLogError(this, functionName, e.Message.ToString());
+                tpLog.WriteLogError(this, functionName, e.Message);
                 return null;
             }
             return data;

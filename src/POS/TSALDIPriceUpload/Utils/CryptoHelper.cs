@@ -68,7 +68,7 @@ namespace TSALDIPriceUpload.Utils
             {
                 result = string.Empty;
             }
-            return result.ToString();
+            return result;
         }
 
         /// <summary>
@@ -165,9 +165,8 @@ namespace TSALDIPriceUpload.Utils
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                e.Message.ToString();
             }
             return result;
         }

@@ -65,7 +65,7 @@ namespace TSALDIPriceUpload.Utils
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Url);
                 req.Method = "POST";
                 req.ContentType = contentType;
-                req.ProtocolVersion = new Version(1, 0);
+                req.ProtocolVersion = HttpVersion.Version10;
 
                 byte[] postData = UTF8Encoding.UTF8.GetBytes(postDataStr);
                 req.ContentLength = postData.Length;
@@ -91,7 +91,7 @@ namespace TSALDIPriceUpload.Utils
             catch (Exception e)
             {
                 (e as WebException)?.Response?.Close();
-                tpLog.WriteLogError(this, "HttpPostRequest", e.Message.ToString());
+                tpLog.WriteLogError(this, "HttpPostRequest", e.Message);
 
                 return result;
             }
