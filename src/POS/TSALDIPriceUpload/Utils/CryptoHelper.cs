@@ -124,7 +124,7 @@ namespace TSALDIPriceUpload.Utils
                     aes.Key = Encoding.UTF8.GetBytes(key);
                     aes.Mode = mode;
                     aes.Padding = padding;
-                    aes.IV = Encoding.UTF8.GetBytes(key).Take(16).ToArray();
+                    aes.IV = aes.Key.Take(16).ToArray();
 
                     using (ICryptoTransform cryptoTransform = aes.CreateEncryptor())
                     {
@@ -155,7 +155,7 @@ namespace TSALDIPriceUpload.Utils
                     aes.Key = Encoding.UTF8.GetBytes(key);
                     aes.Mode = mode;
                     aes.Padding = padding;
-                    aes.IV = Encoding.UTF8.GetBytes(key).Take(16).ToArray();
+                    aes.IV = aes.Key.Take(16).ToArray();
                     using (ICryptoTransform cryptoTransform = aes.CreateDecryptor())
                     {
                         byte[] bytedata = Convert.FromBase64String(source);
